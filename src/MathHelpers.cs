@@ -128,7 +128,7 @@ namespace Utils
         public static Vector2 ClosestPointOnLine(ref Vector2 v0, ref Vector2 v1, ref Vector2 p, out float t)
         {
             t = ClosestLocationOnLine(ref v0, ref v1, ref p);
-            return Vector2.Lerp(v0, v1, t);
+            return Vector2.LerpUnclamped(v0, v1, t);
         }
 
         public static Vector3 ClosestPointOnLine(ref Vector3 v0, ref Vector3 v1, ref Vector3 p, out float t)
@@ -139,7 +139,7 @@ namespace Utils
             Vector3 ap = p - v0;
             float dot = Vector3.Dot(side, ap);
             t = dot / dist;
-            return Vector3.Lerp(v0, v1, t);
+            return Vector3.LerpUnclamped(v0, v1, t);
         }
 
         /// <summary>

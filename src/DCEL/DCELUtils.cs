@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Utils.Ext;
 
 namespace Utils.DCEL {
     public static class DCELUtils {
@@ -254,7 +253,8 @@ namespace Utils.DCEL {
                 FixIntersection(start.edge, end.edge);
             }
 
-            // Search for consecutive elements that are invalid then fix them
+            // Search for consecutive elements that are invalid then fix them; the walk ends at
+            // first, so a run that wraps past the loop's last edge is fixed too
             while (first.userData == invalidatedEdge) {
                 first = first.next;
             }
@@ -269,7 +269,7 @@ namespace Utils.DCEL {
                     lastInvalid = cur;
                 }
                 cur = cur.next;
-            } while (cur != first);
+            } while (lastInvalid != first);
         }
 
         /// <summary>

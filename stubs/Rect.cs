@@ -1,0 +1,21 @@
+// Stand-in for the Unity engine's Rect: only the members the library calls.
+namespace UnityEngine
+{
+    public struct Rect
+    {
+        public float x, y, width, height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
+        }
+
+        public float xMin { get { return System.Math.Min(x, x + width); } }
+        public float xMax { get { return System.Math.Max(x, x + width); } }
+        public float yMin { get { return System.Math.Min(y, y + height); } }
+        public float yMax { get { return System.Math.Max(y, y + height); } }
+    }
+}
