@@ -321,8 +321,8 @@ namespace Utils.DCEL {
 
 
                 // Crosses the triangulation one triangle at a time through sibling edges until a
-                // triangle touching v1 is reached; the crossed polygons are collected but no edges
-                // are inserted.
+                // triangle touching v1 is reached; the crossed polygons are collected, then replaced
+                // by triangles that hold the edge v0-v1.
                 while (true) {
                     HalfEdge e0Sibling = e0.sibling;
                     if (e0Sibling == null) {
@@ -334,6 +334,8 @@ namespace Utils.DCEL {
                     if (e0Sibling.vertex == v1 
                      || e0Sibling.next.vertex == v1 
                      || e0Sibling.next.next.vertex == v1) {
+                        traveledPolys.Add(e0Sibling.polygon);
+                        InsertConstrainedEdge(dcel, v0, v1, traveledPolys);
                         break;
                     }
 
@@ -362,6 +364,77 @@ namespace Utils.DCEL {
 
             }
 
+        }
+
+        /// <summary>
+        /// Removes the triangles that v0-v1 crosses and triangulates the region on each side of
+        /// v0-v1 anew, so that the edge v0-v1 exists.
+        /// </summary>
+        private static void InsertConstrainedEdge(DoublyConnectedEdgeList dcel, Vertex v0, Vertex v1, List<Polygon> crossedPolys) {
+            // Boundary vertices of each side, in the order the walk from v0 to v1 first meets them
+            List<Vertex> left = new List<Vertex>(), right = new List<Vertex>();
+            Vector2 direction = v1.position - v0.position;
+            for (int i = 0, count = crossedPolys.Count; i < count; i++) {
+                HalfEdge first = crossedPolys[i].firstEdge;
+                first.ForEachEdgeInLoop((HalfEdge e) => {
+                    List<Vertex> side = direction.Cross2D(e.vertex.position - v0.position) > 0f ? left : right;
+                    if (e.vertex != v0 && e.vertex != v1 && !side.Contains(e.vertex)) {
+                        side.Add(e.vertex);
+                    }
+                    return true;
+                });
+                // Removing the edges removes the polygon too and unlinks the surrounding siblings
+                first.ForEachEdgeInLoop((HalfEdge e) => {
+                    dcel.Unregister(e);
+                    return true;
+                });
+            }
+
+            // Both sides are filled counter-clockwise: left of v0->v1, and left of v1->v0
+            right.Reverse();
+            TriangulatePseudoPolygon(dcel, v0, v1, left);
+            TriangulatePseudoPolygon(dcel, v1, v0, right);
+        }
+
+        /// <summary>
+        /// Fills the region left of a->b, bounded by chain (ordered from a's end to b's end), with
+        /// counter-clockwise triangles. Each apex is the chain vertex whose circumcircle with a and b
+        /// holds no other chain vertex; the new edges are linked to their siblings.
+        /// </summary>
+        private static void TriangulatePseudoPolygon(DoublyConnectedEdgeList dcel, Vertex a, Vertex b, List<Vertex> chain) {
+            if (chain.Count == 0) {
+                return;
+            }
+
+            int apex = 0;
+            for (int i = 1, count = chain.Count; i < count; i++) {
+                if (GetCircumcircle(a.position, b.position, chain[apex].position).Contains(ref chain[i].position)) {
+                    apex = i;
+                }
+            }
+            Vertex c = chain[apex];
+            TriangulatePseudoPolygon(dcel, a, c, chain.GetRange(0, apex));
+            TriangulatePseudoPolygon(dcel, c, b, chain.GetRange(apex + 1, chain.Count - apex - 1));
+
+            Polygon triangle = dcel.CreatePolygon(new Vertex[] { a, b, c });
+            triangle.firstEdge.ForEachEdgeInLoop((HalfEdge e) => {
+                // GetEdgeBetween looks for next->vertex first, and falls back on e itself
+                HalfEdge twin = dcel.GetEdgeBetween(e.next.vertex, e.vertex);
+                if (twin != e) {
+                    e.sibling = twin;
+                    twin.sibling = e;
+                }
+                return true;
+            });
+        }
+
+        private static MathHelpers.Circle2D GetCircumcircle(Vector2 a, Vector2 b, Vector2 c) {
+            // The center is where the perpendicular bisectors of ab and ac meet
+            Vector2 abMid = (a + b) * 0.5f, abBisector = abMid + Vector2.Perpendicular(b - a);
+            Vector2 acMid = (a + c) * 0.5f, acBisector = acMid + Vector2.Perpendicular(c - a);
+            float t = MathHelpers.LineLineIntersection(ref abMid, ref abBisector, ref acMid, ref acBisector);
+            Vector2 center = Vector2.LerpUnclamped(abMid, abBisector, t);
+            return new MathHelpers.Circle2D(center, (a - center).magnitude);
         }
 
         public static List<Vertex> Subdivide(HalfEdge e, float maxLength) {
