@@ -71,16 +71,8 @@ namespace Utils.DCEL {
         /// Visits this edge and the rest of its loop, until the operation returns false.
         /// </summary>
         public bool ForEachEdgeInLoop(EdgeOperation operation) {
-            // Cache edge->next first, because the operation may change it
-            HalfEdge it = this;
-            do {
-                HalfEdge nextEdge = it.next;
-                if (!operation.Invoke(it)) {
-                    return false;
-                }
-                it = nextEdge;
-            } while (it != this && it != null);
-            return true;
+            // A span that ends where it starts is the whole loop
+            return new EdgeSpan(this, this).ForEachEdge(operation);
         }
 
         public void SetPolygonForLoop(Polygon p) {
