@@ -48,7 +48,7 @@ public class DelaunayTests
                 if (constraint.Cross2D(d - v0.position) * side <= 0) continue;
                 Vector2 ad = a - d, bd = b - d, cd = c - d;
                 float det = ad.sqrMagnitude * bd.Cross2D(cd) - bd.sqrMagnitude * ad.Cross2D(cd) + cd.sqrMagnitude * ad.Cross2D(bd);
-                Assert.True(det < 1e-3f, $"{w.position} inside the circumcircle of {a} {b} {c}");
+                Assert.True(det < 1e-3f, $"vertex {dcel.vertices.IndexOf(w)} inside a circumcircle");
             }
         }
         for (float x = -0.9f; x < 9; x += 0.5f)
