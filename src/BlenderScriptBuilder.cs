@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 namespace Utils
@@ -14,7 +15,7 @@ namespace Utils
         /// </summary>
         public static string GetCircle(Vector2 position, float radius)
         {
-            return string.Format("bpy.ops.mesh.primitive_circle_add(radius = {0}, enter_editmode = False, align = 'WORLD', location = ({1}, {2}, 0), scale = (1, 1, 1))", radius, position.x, position.y);
+            return string.Format(CultureInfo.InvariantCulture, "bpy.ops.mesh.primitive_circle_add(radius = {0}, enter_editmode = False, align = 'WORLD', location = ({1}, {2}, 0), scale = (1, 1, 1))", radius, position.x, position.y);
         }
 
         /// <summary>
@@ -22,7 +23,7 @@ namespace Utils
         /// </summary>
         public static string GetCircle(Vector3 position, float radius)
         {
-            return string.Format("bpy.ops.mesh.primitive_circle_add(radius = {0}, enter_editmode = False, align = 'WORLD', location = ({1}, {2}, {3}), scale = (1, 1, 1))", radius, position.x, position.y, position.z);
+            return string.Format(CultureInfo.InvariantCulture, "bpy.ops.mesh.primitive_circle_add(radius = {0}, enter_editmode = False, align = 'WORLD', location = ({1}, {2}, {3}), scale = (1, 1, 1))", radius, position.x, position.y, position.z);
         }
     }
 }

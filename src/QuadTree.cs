@@ -33,6 +33,9 @@ namespace Utils
         // || insert handling functions
         //adds an object to the tree
         private void AddObjectInternal(T obj) {
+            if (m_currentObjectCount == m_storedObjects.Length) {
+                Array.Resize(ref m_storedObjects, m_currentObjectCount * 2);
+            }
             m_storedObjects[m_currentObjectCount] = obj;
             m_currentObjectCount++;
         }
@@ -67,8 +70,10 @@ namespace Utils
                 //if the bucket is not split, try to add it to this bucket
                 AddObjectInternal(objectToInsert);
 
-                //if there are too many objects, split the bucket so it can be redistributed into the next depth layer
-                if (m_currentObjectCount > m_maxObjectCount) {
+                //if there are too many objects, split the bucket so it can be redistributed into the next depth layer;
+                //a cell too small to halve on either axis keeps them, since no split could part them
+                if (m_currentObjectCount > m_maxObjectCount
+                    && (minBounds.x < center.x && center.x < maxBounds.x || minBounds.y < center.y && center.y < maxBounds.y)) {
                     if (cells[0] == null) {
                         cells[0] = new QuadTree<T>(m_maxObjectCount, minBounds, center);
                         cells[1] = new QuadTree<T>(m_maxObjectCount, new Vector2(center.x, minBounds.y), new Vector2(maxBounds.x, center.y));

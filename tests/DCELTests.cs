@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Utils;
@@ -191,23 +192,43 @@ public class DCELTests
     [Fact]
     public void OffsetEdgeLoopShrinksAndCutsFoldedEdges()
     {
-        // The folded edge sits at each place of the loop in turn, the loop's end included
-        Vector2[] cutSquare = { V(0, 0), V(10, 0), V(10, 9), V(9, 10), V(0, 10) };
-        for (int start = 0; start < cutSquare.Length; start++)
+        Vector2[] inner = { V(3, 3), V(7, 3), V(7, 7), V(3, 7) };
+        (Vector2[] shape, float amount, Vector2[] corners)[] cases = {
+            // A corner cut by one short edge, by two, and a slanted side that ends in a short edge
+            (new[] { V(0, 0), V(10, 0), V(10, 9), V(9, 10), V(0, 10) }, 3f, inner),
+            (new[] { V(0, 0), V(10, 0), V(10, 8), V(9, 9.5f), V(8, 10), V(0, 10) }, 3f, inner),
+            (new[] { V(0, 0), V(10, 0), V(10, 4), V(9, 9), V(9, 10), V(0, 10) }, 4f, new[] { V(4, 4), V(5.92078f, 4), V(5.52078f, 6), V(4, 6) }),
+        };
+        foreach ((Vector2[] shape, float amount, Vector2[] expected) in cases)
         {
-            DoublyConnectedEdgeList dcel = new DoublyConnectedEdgeList();
-            Polygon source = dcel.CreatePolygon(cutSquare.Skip(start).Concat(cutSquare.Take(start)).ToArray());
-            DoublyConnectedEdgeList offset = DCELUtils.OffsetEdgeLoop(source.firstEdge, 3f);
+            // The folded edges sit at each place of the loop in turn, the loop's end included
+            for (int start = 0; start < shape.Length; start++)
+            {
+                DoublyConnectedEdgeList dcel = new DoublyConnectedEdgeList();
+                Polygon source = dcel.CreatePolygon(shape.Skip(start).Concat(shape.Take(start)).ToArray());
+                DoublyConnectedEdgeList offset = DCELUtils.OffsetEdgeLoop(source.firstEdge, amount);
 
-            Assert.Single(offset.polygons);
-            Assert.Equal((4, 4), (offset.vertices.Count, offset.edges.Count));
-            List<Vector2> corners = Positions(offset.polygons[0]);
-            Assert.All(new[] { V(3, 3), V(7, 3), V(7, 7), V(3, 7) },
-                c => Assert.Contains(corners, p => (p - c).magnitude < 1e-4f));
-            Assert.Equal("", Errors(offset.SanityCheck));
-            Assert.Matches(@"faces = \[\n\t\(\d, \d, \d, \d\),\n\]", DCELUtils.CreateBlenderPyScript(offset));
-            Assert.Equal(5, dcel.vertices.Count);
+                Assert.Single(offset.polygons);
+                Assert.Equal((4, 4), (offset.vertices.Count, offset.edges.Count));
+                List<Vector2> corners = Positions(offset.polygons[0]);
+                Assert.All(expected, c => Assert.Contains(corners, p => (p - c).magnitude < 1e-4f));
+                Assert.Equal("", Errors(offset.SanityCheck));
+                Assert.Matches(@"faces = \[\n\t\(\d, \d, \d, \d\),\n\]", DCELUtils.CreateBlenderPyScript(offset));
+                Assert.Equal(shape.Length, dcel.vertices.Count);
+            }
         }
+
+        // An offset past the middle folds every edge, so nothing is left
+        DoublyConnectedEdgeList square = new DoublyConnectedEdgeList();
+        DoublyConnectedEdgeList gone = DCELUtils.OffsetEdgeLoop(square.CreatePolygon(Square(10)).firstEdge, 6f);
+        Assert.Equal((0, 0, 0), (gone.polygons.Count, gone.edges.Count, gone.vertices.Count));
+
+        // A zigzag whose cuts overlap: a later crossing's edge is already cut away
+        DoublyConnectedEdgeList zigzag = new DoublyConnectedEdgeList();
+        Polygon z = zigzag.CreatePolygon(new[] { V(2, 18), V(-11, 15), V(4, 0), V(5, 0), V(4, 4), V(5, 2), V(7, -1), V(9, 2) });
+        DoublyConnectedEdgeList cut = DCELUtils.OffsetEdgeLoop(z.firstEdge, 1.5f);
+        Assert.Equal((1, 5), (cut.polygons.Count, cut.edges.Count));
+        Assert.Equal("", Errors(cut.SanityCheck));
     }
 
     [Fact]
@@ -229,9 +250,19 @@ public class DCELTests
         Assert.Contains("meshes.new(\"mesh\")", both);
 
         Assert.Equal("import bpy\n\n", BlenderScriptBuilder.GetBPYImport());
-        Assert.Equal("bpy.ops.mesh.primitive_circle_add(radius = 2, enter_editmode = False, align = 'WORLD', location = (1, 3, 0), scale = (1, 1, 1))",
-            BlenderScriptBuilder.GetCircle(V(1, 3), 2));
-        Assert.Contains("location = (1, 3, 4)", BlenderScriptBuilder.GetCircle(new Vector3(1, 3, 4), 2));
+        // Python reads decimal points whatever the machine's culture writes
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal("bpy.ops.mesh.primitive_circle_add(radius = 2.5, enter_editmode = False, align = 'WORLD', location = (1, 3.5, 0), scale = (1, 1, 1))",
+                BlenderScriptBuilder.GetCircle(V(1, 3.5f), 2.5f));
+            Assert.Contains("radius = 0.5, enter_editmode = False, align = 'WORLD', location = (1, 3, 4.5)", BlenderScriptBuilder.GetCircle(new Vector3(1, 3, 4.5f), 0.5f));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]

@@ -41,5 +41,13 @@ public class QuadTreeTests
         tree.Clear();
         Assert.Equal(0, tree.CountObjects());
         Assert.Equal(4, Capture(false, tree.DrawDebug).Split('\n').Count(l => l.Contains("->")));
+
+        // Objects at one place cannot be parted by splitting: a cell too small to halve keeps them
+        for (int i = 0; i < 4; i++)
+        {
+            tree.Insert(new Item { QuadTreePosition = V(5, 5) });
+        }
+        Assert.Equal(4, tree.CountObjects());
+        Assert.Equal(4, tree.RetrieveObjectsInCircle(V(5, 5), 0.1f, found));
     }
 }

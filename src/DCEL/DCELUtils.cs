@@ -31,8 +31,8 @@ namespace Utils.DCEL {
 
         /// <summary>
         /// Builds a new list holding one polygon whose vertices sit offsetAmount from each vertex
-        /// of the loop starting at first, then cuts away parts that folded over. The input mesh is
-        /// not changed.
+        /// of the loop starting at first, then cuts away parts that folded over; when every edge
+        /// folded over, the list is left empty. The input mesh is not changed.
         /// </summary>
         public static DoublyConnectedEdgeList OffsetEdgeLoop(HalfEdge first, float offsetAmount) {
             List<Vertex> offsetVertices = new List<Vertex>();
@@ -172,9 +172,9 @@ namespace Utils.DCEL {
                 if (edge.next != first) {
                     HalfEdge otherEdge = edge.next.next;
                     int traveldist2 = traveldist + 2;
-                    // Pairs skip the direct neighbour and stop before the last edge, so adjacent
-                    // edges that always touch at a shared vertex are not reported.
-                    while (otherEdge != first && otherEdge.next != first) {
+                    // Pairs skip the direct neighbour, and the first edge skips the last edge, so
+                    // adjacent edges that always touch at a shared vertex are not reported.
+                    while (otherEdge != first && (edge != first || otherEdge.next != first)) {
                         // Find interesection t value
                         edge.Intersect(otherEdge, out float t1, out float t2);
                         float offsetT = traveldist + t1;
@@ -186,9 +186,9 @@ namespace Utils.DCEL {
                             if(edge.userData != invalidatedEdge && otherEdge.userData != invalidatedEdge) {
                                 // Create intersection point
 
-                                float length = t2 - t1;
-                                // Tells which of the two crossings opens the loop to be cut; the
-                                // flag decides start and end when resolving.
+                                float length = offsetS - offsetT;
+                                // Crossings more than half the loop apart are nearer the other way
+                                // round, so the cut then runs from the later one past the loop's end.
                                 bool isReverse = halfCount < length;
 
                                 Intersection inter1 = new Intersection(edge, offsetT, isReverse);
@@ -212,6 +212,8 @@ namespace Utils.DCEL {
                 edge = edge.next;
             } while (edge != first);
 
+            Polygon polygon = first.polygon;
+
             // Sort intersection points ascending
             intersections.Sort((Intersection a, Intersection b) => {
                 return Math.Sign(a.t - b.t);
@@ -231,7 +233,8 @@ namespace Utils.DCEL {
 
                 // Find actual intersection edge
                 HalfEdge intersectionStartEdge = start.edge;
-                if (!intersectionStartEdge.IsValid()) {
+                // An earlier cut may have removed either edge
+                if (!intersectionStartEdge.IsValid() || !end.edge.IsValid()) {
                     continue;
                 }
                 // Only crossings enclosing at least one invalid edge are cut; if the walk reaches
@@ -253,10 +256,18 @@ namespace Utils.DCEL {
                 FixIntersection(start.edge, end.edge);
             }
 
-            // Search for consecutive elements that are invalid then fix them; the walk ends at
-            // first, so a run that wraps past the loop's last edge is fixed too
+            // Search for consecutive elements that are invalid then fix them; the walk ends past
+            // first, so a run that wraps past the loop's last edge is fixed too. A cut that wrapped
+            // past the loop's end may have removed first; the polygon's first edge is still on it.
+            first = polygon.firstEdge;
+            HalfEdge firstBeforeSkip = first;
             while (first.userData == invalidatedEdge) {
                 first = first.next;
+                if (first == firstBeforeSkip) {
+                    // Every edge folded over, so nothing of the loop is left
+                    first.GetDCEL().Clear();
+                    return;
+                }
             }
             HalfEdge lastInvalid = first, cur = first.next;
 
@@ -269,7 +280,7 @@ namespace Utils.DCEL {
                     lastInvalid = cur;
                 }
                 cur = cur.next;
-            } while (lastInvalid != first);
+            } while (cur != first.next);
         }
 
         /// <summary>
