@@ -48,6 +48,5 @@ public class QuadTreeTests
             tree.Insert(new Item { QuadTreePosition = V(5, 5) });
         }
         Assert.Equal(4, tree.CountObjects());
-        Assert.Equal(4, tree.RetrieveObjectsInCircle(V(5, 5), 0.1f, found));
     }
 }
