@@ -72,38 +72,38 @@ namespace Utils
         /// </summary>
         public static float LineLineIntersection(ref Vector2 l1p1, ref Vector2 l1p2, ref Vector2 l2p1, ref Vector2 l2p2)
         {
-            float num1 = (((l1p1.x - l2p1.x) * (l2p1.y - l2p2.y)) - ((l1p1.y - l2p1.y) * (l2p1.x - l2p2.x)));
-            float num2 = (((l1p1.x - l1p2.x) * (l2p1.y - l2p2.y)) - ((l1p1.y - l1p2.y) * (l2p1.x - l2p2.x)));
-            if (Mathf.Abs(num2) < 1e-06f)
+            float numerator = (((l1p1.x - l2p1.x) * (l2p1.y - l2p2.y)) - ((l1p1.y - l2p1.y) * (l2p1.x - l2p2.x)));
+            float denominator = (((l1p1.x - l1p2.x) * (l2p1.y - l2p2.y)) - ((l1p1.y - l1p2.y) * (l2p1.x - l2p2.x)));
+            if (Mathf.Abs(denominator) < 1e-06f)
             {
                 return float.NaN;
             }
-            return num1 / num2;
+            return numerator / denominator;
         }
 
         // http://mathworld.wolfram.com/Line-LineIntersection.html
         public static void LineLineIntersection(ref Vector2 l1p1, ref Vector2 l1p2, ref Vector2 l2p1, ref Vector2 l2p2, out float t1, out float t2)
         {
-            float num1 = (((l1p1.x - l2p1.x) * (l2p1.y - l2p2.y)) - ((l1p1.y - l2p1.y) * (l2p1.x - l2p2.x)));
-            float num2 = (((l1p1.x - l1p2.x) * (l2p1.y - l2p2.y)) - ((l1p1.y - l1p2.y) * (l2p1.x - l2p2.x)));
-            if (Mathf.Abs(num2) < 1e-06f)
+            float numerator = (((l1p1.x - l2p1.x) * (l2p1.y - l2p2.y)) - ((l1p1.y - l2p1.y) * (l2p1.x - l2p2.x)));
+            float denominator = (((l1p1.x - l1p2.x) * (l2p1.y - l2p2.y)) - ((l1p1.y - l1p2.y) * (l2p1.x - l2p2.x)));
+            if (Mathf.Abs(denominator) < 1e-06f)
             {
                 t1 = t2 = float.NaN;
                 return;
             }
 
-            t1 = num1 / num2;
+            t1 = numerator / denominator;
 
             // The same formula with the lines swapped gives t2 along line 2.
-            num1 = (((l2p1.x - l1p1.x) * (l1p1.y - l1p2.y)) - ((l2p1.y - l1p1.y) * (l1p1.x - l1p2.x)));
-            num2 = (((l2p1.x - l2p2.x) * (l1p1.y - l1p2.y)) - ((l2p1.y - l2p2.y) * (l1p1.x - l1p2.x)));
-            if (Mathf.Abs(num2) < 1e-06f)
+            numerator = (((l2p1.x - l1p1.x) * (l1p1.y - l1p2.y)) - ((l2p1.y - l1p1.y) * (l1p1.x - l1p2.x)));
+            denominator = (((l2p1.x - l2p2.x) * (l1p1.y - l1p2.y)) - ((l2p1.y - l2p2.y) * (l1p1.x - l1p2.x)));
+            if (Mathf.Abs(denominator) < 1e-06f)
             {
                 t1 = t2 = float.NaN;
                 return;
             }
 
-            t2 = num1 / num2;
+            t2 = numerator / denominator;
         }
 
         /// <summary>
@@ -239,21 +239,21 @@ namespace Utils
         {
             Vector2 point2 = point + Vector2.right;
             int intersections = 0;
-            float num;
+            float t;
             Vector2 intersection;
             for (int i = 0, count = polygonVertices.Length - 1; i < count; i++)
             {
-                num = LineLineIntersection(ref polygonVertices[i], ref polygonVertices[i + 1], ref point, ref point2);
-                intersection = Vector2.LerpUnclamped(polygonVertices[i], polygonVertices[i + 1], num);
+                t = LineLineIntersection(ref polygonVertices[i], ref polygonVertices[i + 1], ref point, ref point2);
+                intersection = Vector2.LerpUnclamped(polygonVertices[i], polygonVertices[i + 1], t);
 
-                if (num >= 0 && num < 1 && intersection.x >= point.x)
+                if (t >= 0 && t < 1 && intersection.x >= point.x)
                 {
                     intersections++;
                 }
             }
-            num = LineLineIntersection(ref polygonVertices[polygonVertices.Length - 1], ref polygonVertices[0], ref point, ref point2);
-            intersection = Vector2.LerpUnclamped(polygonVertices[polygonVertices.Length - 1], polygonVertices[0], num);
-            if (num >= 0 && num < 1 && intersection.x >= point.x)
+            t = LineLineIntersection(ref polygonVertices[polygonVertices.Length - 1], ref polygonVertices[0], ref point, ref point2);
+            intersection = Vector2.LerpUnclamped(polygonVertices[polygonVertices.Length - 1], polygonVertices[0], t);
+            if (t >= 0 && t < 1 && intersection.x >= point.x)
             {
                 intersections++;
             }
