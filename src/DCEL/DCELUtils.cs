@@ -48,14 +48,14 @@ namespace Utils.DCEL {
                 Vector2 nextNormal = next.GetLeftPerpendicular().normalized;
                 Vector2 offsetUnitDirection = (normal + nextNormal).normalized;
 
-                // Get new edges sine-corner angle
+                // Get new edges half corner angle
                 float dot = Vector2.Dot(-tangent, nextTangent);
                 // Half the corner angle between the incoming and outgoing edges; for a right angle
                 // dot is 0, the angle 90 degrees, the half 45.
-                float halfSinCornerAngle = 0.5f * Mathf.Acos(dot);
+                float halfCornerAngle = 0.5f * Mathf.Acos(dot);
 
                 // Final offset for the new vertices 
-                float hypotenuse = offsetAmount / Mathf.Sin(halfSinCornerAngle);
+                float hypotenuse = offsetAmount / Mathf.Sin(halfCornerAngle);
                 offsetUnitDirection *= hypotenuse; // normalized direction times the hypotenuse of the triangle (2 opposite angles are a and the right angle is 90.0)
 
 
