@@ -57,6 +57,5 @@ namespace UnityEngine
         public static Vector2 operator /(Vector2 v, float d) { return new Vector2(v.x / d, v.y / d); }
 
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
-        public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
     }
 }

@@ -105,7 +105,7 @@ namespace Utils.DCEL {
 
             // Point of intersection
             intersectionStartEdge.Intersect(intersectionEndEdge, out float t1, out float t2);
-            Vector3 intersection = intersectionStartEdge.GetPointAt(t1);
+            Vector2 intersection = intersectionStartEdge.GetPointAt(t1);
 
             intersectionEndEdge.vertex.position = intersection;
             intersectionStartEdge.next = intersectionEndEdge;
@@ -122,7 +122,7 @@ namespace Utils.DCEL {
 
         private static void FixInvalidNonIntersection(HalfEdge lastValidBefore, HalfEdge firstValidAfter) {
             lastValidBefore.Intersect(firstValidAfter, out float t1, out float t2);
-            Vector3 intersection = lastValidBefore.GetPointAt(t1);
+            Vector2 intersection = lastValidBefore.GetPointAt(t1);
 
             firstValidAfter.vertex.position = intersection;
             
@@ -142,7 +142,7 @@ namespace Utils.DCEL {
         /// product) has folded over and is invalid.
         /// </summary>
         static bool IsValidEdge(HalfEdge edge, HalfEdge reference) {
-            return Vector3.Dot(reference.next.vertex.position - reference.vertex.position, edge.next.vertex.position - edge.vertex.position) > 0;
+            return Vector2.Dot(reference.next.vertex.position - reference.vertex.position, edge.next.vertex.position - edge.vertex.position) > 0;
         }
 
         private static void AnalyzeEdges(HalfEdge first, HalfEdge refFirst) {
