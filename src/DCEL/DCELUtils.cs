@@ -484,7 +484,7 @@ namespace Utils.DCEL {
 
                 // Invariant formatting keeps decimal points as dots so Python parses the numbers
                 // in any locale; z is always zero.
-                vertices += FormattableString.Invariant($"\t({v.position.x}, {v.position.y}, {0d}),\n");
+                vertices += FormattableString.Invariant($"\t({v.position.x}, {v.position.y}, 0),\n");
                 vertexIndices[v] = i;
             }
 
